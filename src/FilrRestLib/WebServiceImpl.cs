@@ -214,6 +214,7 @@ namespace FilrRestLib
         //<p>Fetch a binder for the current user.</p> 
         //<p>HTTP GET - /self/{binder}</p> 
         //<p>binder - ( root | personal_workspace | profile | default_user_workspace | shares ) The binder for which to fetch the details.</p>
+        [OperationContract]
         [WebGet(UriTemplate = "/self/{binder}", ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json)]
         FilrBinderBrief GetBinderBrief(string binder);
 

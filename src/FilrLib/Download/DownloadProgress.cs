@@ -1,0 +1,7 @@
+namespace FilrLib
+{
+    /// <summary>
+    /// Called after each block of a download; set file.downloadState to Cancelled to stop it.
+    /// </summary>
+    public delegate bool DownloadProgress(ref DownloadFile file);
+}

@@ -1,0 +1,8 @@
+namespace FilrLib
+{
+    public enum DownloadStatus
+    {
+        Downloading,
+        Cancelled
+    }
+}

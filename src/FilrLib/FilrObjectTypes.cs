@@ -1,0 +1,8 @@
+namespace FilrLib
+{
+    public enum FilrObjectTypes
+    {
+        Folder,
+        File
+    }
+}
