@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
 
@@ -24,6 +25,19 @@ namespace FilrLib
             {
                 return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
             }
+        }
+
+        /// <summary>
+        /// Reads a list and keeps only the items whose href contains hrefPart, such as "/folders/".
+        /// </summary>
+        public static TList DeserializeItemsUnder<TList, TItem>(string json, string hrefPart)
+            where TList : FilrSearchResults<TItem>
+            where TItem : FilrBaseObject
+        {
+            var retVal = Deserialize<TList>(json);
+            retVal.Items = retVal.Items.Where(item => item.HREF.Contains(hrefPart)).ToList();
+            retVal.Count = retVal.Items.Count;
+            return retVal;
         }
     }
 }

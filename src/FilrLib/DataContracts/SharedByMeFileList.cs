@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace FilrLib
@@ -11,10 +10,7 @@ namespace FilrLib
     {
         public static SharedByMeFileList ConvertToSharedByMeFileList(string json)
         {
-            var retVal = FilrJson.Deserialize<SharedByMeFileList>(json);
-            retVal.Items = retVal.Items.Where(item => item.HREF.Contains("/folder_entries/")).ToList();
-            retVal.Count = retVal.Items.Count;
-            return retVal;
+            return FilrJson.DeserializeItemsUnder<SharedByMeFileList, FilrFolderEntry>(json, "/folder_entries/");
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace FilrLib
@@ -11,10 +10,7 @@ namespace FilrLib
     {
         public static SharedByMeFolderList ConvertToSharedByMeFolderList(string json)
         {
-            var retVal = FilrJson.Deserialize<SharedByMeFolderList>(json);
-            retVal.Items = retVal.Items.Where(item => item.HREF.Contains("/folders/")).ToList();
-            retVal.Count = retVal.Items.Count;
-            return retVal;
+            return FilrJson.DeserializeItemsUnder<SharedByMeFolderList, FilrFolder>(json, "/folders/");
         }
     }
 }
