@@ -35,6 +35,16 @@ namespace FilrLib.Tests
             Assert.True(client.IsValidCredentials("localhost", FilrServerFixture.User, FilrServerFixture.Password));
             Assert.False(client.IsValidCredentials("localhost", FilrServerFixture.User, "other"));
             Assert.Equal("https://localhost:" + server.Port + "/rest", client.FilrURL.ToString());
+
+            var other = new WebServiceClient(() => true);
+            other.initializeProxy("localhost", server.Port);
+            Assert.ThrowsAny<Exception>(() => other.initializeClient("local host", server.Port, FilrServerFixture.User,
+                                                                      FilrServerFixture.Password, ""));
+            other.initializeClient("localhost", server.Port, FilrServerFixture.User, FilrServerFixture.Password, "");
+            Assert.Equal("https", other.FilrURL.Scheme);
+            other.initializeClient("127.0.0.1", server.Port, FilrServerFixture.User, FilrServerFixture.Password, "");
+            Assert.Equal("127.0.0.1", other.FilrURL.Host);
+            Assert.Equal("alice@filr.example", other.GetCurrentUserDetails().Email);
         }
 
         [Fact]
@@ -189,10 +199,13 @@ namespace FilrLib.Tests
         {
             Assert.Contains("\"Reports\"", client.GET("/folders/12"));
 
-            string created = client.POST("/folder_entries/20/shares", "{\"recipient\": {\"type\": \"user\", \"id\": 3}}",
+            string created = client.POST("/folder_entries/20/shares",
+                                         "{\"recipient\": {\"type\": \"user\", \"id\": 3}, \"comment\": \"Grüße\"}",
                                          FilrStrings.ApplicationJsonString);
             Assert.True(client.ReplyIsSuccess(created));
-            string shareUrl = "/shares/" + Regex.Match(created, "\"id\": (\\d+)").Groups[1].Value;
+            string shareId = Regex.Match(created, "\"id\": (\\d+)").Groups[1].Value;
+            Assert.Equal("Grüße", client.GetShareDetails(shareId).Comment);
+            string shareUrl = "/shares/" + shareId;
             Assert.Contains("\"changed\"", client.POST(shareUrl, "{\"comment\": \"changed\"}"));
             Assert.False(client.ReplyIsSuccess(client.POST("/shares/999", "{}", FilrStrings.ApplicationJsonString)));
             Assert.True(client.DELETE(shareUrl));

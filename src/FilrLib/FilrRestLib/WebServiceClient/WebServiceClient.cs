@@ -131,7 +131,7 @@ namespace FilrRestLib
     public IWebServiceImpl initializeClient(string serverName, ushort portNumber, string username, string credential,
       string token)
     {
-      if (client != null && serverName.Equals(mServer))
+      if (client != null)
       {
         client = null;
       }
@@ -221,10 +221,7 @@ namespace FilrRestLib
               throw new Exception(cme.InnerException.Message);
             }
 
-            protocolString = "http";
-            mode = WebHttpSecurityMode.TransportCredentialOnly;
-            count++;
-            retry = true;
+            throw ce;
           }
         } while (count <= 1 && retry != false);
       }
@@ -511,7 +508,8 @@ namespace FilrRestLib
         {
           using (var reader = new StreamReader(response.GetResponseStream()))
           {
-            stream = reader.BaseStream;
+            stream = new MemoryStream();
+            reader.BaseStream.CopyTo(stream);
             returnImage = Image.FromStream(stream);
           }
         }
@@ -568,9 +566,9 @@ namespace FilrRestLib
         http.Credentials = netCredential;
         http.Method = "POST";
         http.ContentType = strContentType;
-        http.ContentLength = data.Length;
+        http.ContentLength = Encoding.UTF8.GetByteCount(data);
 
-        var writer = new StreamWriter(http.GetRequestStream(), Encoding.ASCII);
+        var writer = new StreamWriter(http.GetRequestStream(), new UTF8Encoding(false));
         writer.Write(data);
         writer.Close();
         using (HttpWebResponse response = (HttpWebResponse)http.GetResponse())
@@ -2057,6 +2055,10 @@ namespace FilrRestLib
         FilrShare retVal = null;
         try
         {
+          WebOperationContext.Current.OutgoingRequest.Headers.Add("Authorization",
+                                                                  getEncodedCreds(cf.Credentials.UserName.UserName,
+                                                                                  cf.Credentials.UserName.Password));
+          WebOperationContext.Current.OutgoingRequest.Headers.Add("OAuthorization", token);
           retVal = client.SendEmailLink(requestURL, rqst);
         }
         catch (Exception ce)
