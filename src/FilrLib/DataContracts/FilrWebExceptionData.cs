@@ -14,7 +14,7 @@ namespace FilrLib
         [DataMember(Name = "message")]
         public string ExceptionMessage { get; set; }
 
-        public static FilrWebExceptionData ConvertToFileWebExceptionData(string serverMessage)
+        public static FilrWebExceptionData ConvertToFilrWebExceptionData(string serverMessage)
         {
             return FilrJson.Deserialize<FilrWebExceptionData>(serverMessage);
         }

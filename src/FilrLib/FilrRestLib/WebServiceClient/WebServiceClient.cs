@@ -91,9 +91,9 @@ namespace FilrRestLib
       Dispose(true);
     }
 
-    protected virtual void Dispose(bool isDispoing)
+    protected virtual void Dispose(bool isDisposing)
     {
-      if (isDispoing && cf != null)
+      if (isDisposing && cf != null)
       {
         cf.Close();
         cf = null;
@@ -380,7 +380,7 @@ namespace FilrRestLib
           var serverMessage = reader.ReadToEnd();
           if (!string.IsNullOrEmpty(serverMessage))
           {
-            filrWebExceptionData = FilrWebExceptionData.ConvertToFileWebExceptionData(serverMessage);
+            filrWebExceptionData = FilrWebExceptionData.ConvertToFilrWebExceptionData(serverMessage);
           }
         }
       }
@@ -1190,7 +1190,7 @@ namespace FilrRestLib
       }
     }
 
-    public FilrGroupList GetGroupList(string gropuID)
+    public FilrGroupList GetGroupList(string groupID)
     {
       clearReturnInfo();
       using (OperationContextScope scope = new OperationContextScope((IContextChannel) client))
@@ -1202,7 +1202,7 @@ namespace FilrRestLib
                                                                   getEncodedCreds(cf.Credentials.UserName.UserName,
                                                                                   cf.Credentials.UserName.Password));
           WebOperationContext.Current.OutgoingRequest.Headers.Add("OAuthorization", token);
-          retVal = client.GetGroupList(gropuID);
+          retVal = client.GetGroupList(groupID);
         }
         catch (Exception ce)
         {
