@@ -33,7 +33,7 @@ namespace FilrRestLib
     private int httpTimeout = 15000;
     private Func<bool> accountReset;
     private HttpWebRequest _proxy = null;
-    private readonly int NOT_MODIFIED_STATUS_CODE = 304; // When modified header is present and no modifications since that time, httpwebrequest.Response throws an exception with not modified status code. 
+    private readonly HttpStatusCode NOT_MODIFIED_STATUS_CODE = HttpStatusCode.NotModified; // When modified header is present and no modifications since that time, httpwebrequest.Response throws an exception with not modified status code. 
 
     public HttpStatusCode statusCode { get; private set; }
 
@@ -177,7 +177,7 @@ namespace FilrRestLib
             foreach (OperationDescription op in cf.Endpoint.Contract.Operations)
             {
               var dataContractBehavior =
-                op.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                op.Behaviors.Find<DataContractSerializerOperationBehavior>();
               if (dataContractBehavior != null)
               {
                 dataContractBehavior.MaxItemsInObjectGraph = Int32.MaxValue;
@@ -973,7 +973,7 @@ namespace FilrRestLib
         else if (WebExceptionStatus.ProtocolError == ex.Status)
         {
           HttpWebResponse response = ex.Response as HttpWebResponse;
-          if (response != null && NOT_MODIFIED_STATUS_CODE != (int)response.StatusCode)
+          if (response != null && NOT_MODIFIED_STATUS_CODE != response.StatusCode)
           {
             isException = true;
             Log.Error("Exception in WebServiceClient::GET({0})-[{1}]", new object[] {url, ex.ToString()});
@@ -1129,8 +1129,7 @@ namespace FilrRestLib
                                                                   getEncodedCreds(cf.Credentials.UserName.UserName,
                                                                                   cf.Credentials.UserName.Password));
           WebOperationContext.Current.OutgoingRequest.Headers.Add("OAuthorization", token);
-          var Filter1 = Filter + @"*";
-          retVal = client.ListFilteredGroups(Filter1);
+          retVal = client.ListFilteredGroups(Filter + @"*");
         }
         catch (Exception ce)
         {
