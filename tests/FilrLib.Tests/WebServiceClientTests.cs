@@ -10,7 +10,7 @@ using Xunit;
 namespace FilrLib.Tests
 {
     /// <summary>
-    /// One test a job of WebServiceClient, against the stand-in Filr server and its seed data.
+    /// Tests of WebServiceClient, one for each of its uses, against the stand-in Filr server and its seed data.
     /// </summary>
     public class WebServiceClientTests : IClassFixture<FilrServerFixture>
     {
