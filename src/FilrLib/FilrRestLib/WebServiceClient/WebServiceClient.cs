@@ -566,10 +566,11 @@ namespace FilrRestLib
         http.Credentials = netCredential;
         http.Method = "POST";
         http.ContentType = strContentType;
-        http.ContentLength = Encoding.UTF8.GetByteCount(data);
+        byte[] requestBytes = Encoding.UTF8.GetBytes(data);
+        http.ContentLength = requestBytes.Length;
 
-        var writer = new StreamWriter(http.GetRequestStream(), new UTF8Encoding(false));
-        writer.Write(data);
+        var writer = http.GetRequestStream();
+        writer.Write(requestBytes, 0, requestBytes.Length);
         writer.Close();
         using (HttpWebResponse response = (HttpWebResponse)http.GetResponse())
         {
