@@ -302,7 +302,10 @@ namespace FilrRestLib
         if (ce.InnerException is WebException)
         {
           FilrWebExceptionData filrWebExceptionData = GetFilrWebExceptionData((WebException)ce.InnerException);
-          throw new FilrWebException(filrWebExceptionData.ExceptionCode, filrWebExceptionData.ExceptionMessage);
+          if (filrWebExceptionData != null)
+          {
+            throw new FilrWebException(filrWebExceptionData.ExceptionCode, filrWebExceptionData.ExceptionMessage);
+          }
         }
 
         if (ce.InnerException != null)
@@ -569,9 +572,10 @@ namespace FilrRestLib
         byte[] requestBytes = Encoding.UTF8.GetBytes(data);
         http.ContentLength = requestBytes.Length;
 
-        var writer = http.GetRequestStream();
-        writer.Write(requestBytes, 0, requestBytes.Length);
-        writer.Close();
+        using (var writer = http.GetRequestStream())
+        {
+          writer.Write(requestBytes, 0, requestBytes.Length);
+        }
         using (HttpWebResponse response = (HttpWebResponse)http.GetResponse())
         {
           using (var reader = new StreamReader(response.GetResponseStream()))
@@ -632,9 +636,10 @@ namespace FilrRestLib
         http.ContentType = FilrLib.FilrStrings.ApplicationJsonString;
         byte[] requestBytes = Encoding.UTF8.GetBytes(data);
         http.ContentLength = requestBytes.Length;
-        var writer = http.GetRequestStream();
-        writer.Write(requestBytes, 0, requestBytes.Length);
-        writer.Close();
+        using (var writer = http.GetRequestStream())
+        {
+          writer.Write(requestBytes, 0, requestBytes.Length);
+        }
         using (HttpWebResponse response = (HttpWebResponse)http.GetResponse())
         {
           using (var reader = new StreamReader(response.GetResponseStream()))
@@ -693,9 +698,10 @@ namespace FilrRestLib
 
         byte[] requestBytes = Encoding.UTF8.GetBytes(data);
         http.ContentLength = requestBytes.Length;
-        var writer = http.GetRequestStream();
-        writer.Write(requestBytes, 0, requestBytes.Length);
-        writer.Close();
+        using (var writer = http.GetRequestStream())
+        {
+          writer.Write(requestBytes, 0, requestBytes.Length);
+        }
         using (HttpWebResponse response = (HttpWebResponse)http.GetResponse())
         {
           using (var reader = new StreamReader(response.GetResponseStream()))
